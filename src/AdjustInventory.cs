@@ -229,8 +229,7 @@ namespace SIS
                     System.Threading.Thread.Sleep(Parameters.SleepTime);
 
                     // Sends four lines: the program name, "1" for add or "2" for remove, the
-                    // article and the quantity. The add/remove code is not kept in the queued
-                    // AdjustInventoryData.
+                    // article and the quantity.
                     Global.CommunicationOK = Utils.SendData(ref listForm,
                         new AdjustInventoryData().Program, (Add ? "1" : "2").ToString(),
                         Article.EditControl.Text,
@@ -284,6 +283,7 @@ namespace SIS
                 }
 
                 AdjustInventoryData data = new AdjustInventoryData(listForm,
+                    (Add ? "1" : "2").ToString(),
                     Article.EditControl.Text,
                     Quantity.EditControl.Text);
 
@@ -310,13 +310,13 @@ namespace SIS
 
     #region Form data
     /// <summary>
-    /// Queued adjustment record. It holds the article and quantity as strings but not the
-    /// add/remove direction.
+    /// Queued adjustment record. It holds the direction ("1" add, "2" remove), the article and the
+    /// quantity as strings.
     /// </summary>
     public class AdjustInventoryData : Data
     {
         Symbol.MT2000.UserInterface.ListForm form;
-        string article, quantity;
+        string direction, article, quantity;
 
         public Symbol.MT2000.UserInterface.ListForm Form
         {
@@ -330,6 +330,12 @@ namespace SIS
             {
                 return "ADJINV";
             }
+        }
+
+        public string Direction
+        {
+            get { return direction; }
+            set { direction = value; }
         }
 
         public string Article
@@ -348,9 +354,10 @@ namespace SIS
         {
         }
 
-        public AdjustInventoryData(ListForm Form, string Article, string Quantity)
+        public AdjustInventoryData(ListForm Form, string Direction, string Article, string Quantity)
         {
             this.Form = Form;
+            this.Direction = Direction;
             this.Article = Article;
             this.Quantity = Quantity;
         }

@@ -132,7 +132,7 @@ namespace SIS
 
 			// Titles and soft keys are set last; the left key is Refresh and keeps this screen
 			// open.
-			this.listForm.TitleText = Properties.Resources.strAboutScreenTitle;
+			this.listForm.TitleText = Properties.Resources.strBatteryStatus;
 			this.listForm.LeftSoftKeyText = Properties.Resources.strRefresh;
 			this.listForm.RightSoftKeyText = Properties.Resources.strClose;
 		}

@@ -30,7 +30,7 @@ namespace SIS
 		/// <summary>
 		/// CodeBase gives the folder holding the executable.
 		/// </summary>
-		static string appPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+		static string appPath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 		/// <summary>
 		/// The data folder is the application data folder plus the last part of the executable's
 		/// folder name, so each install folder gets its own data folder.

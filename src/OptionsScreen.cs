@@ -57,7 +57,7 @@ namespace SIS
 			cultureNames.Add(Properties.Resources.Culture.TwoLetterISOLanguageName);
 			// Each subfolder of the executable's folder is taken as a culture name, so any folder
 			// there, satellite or not, becomes a language choice.
-			DirectoryInfo di = new DirectoryInfo(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase));
+			DirectoryInfo di = new DirectoryInfo(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath));
 			DirectoryInfo[] dirs = di.GetDirectories();
 			foreach (DirectoryInfo d in dirs)
 			{

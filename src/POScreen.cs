@@ -85,6 +85,20 @@ namespace SIS {
         }
 
         /// <summary>
+        /// The title, host function and record of this screen; Receiving sends the same fields
+        /// under its own.
+        /// </summary>
+        protected virtual String TitleText {
+            get { return Properties.Resources.strPOScreenTitle; }
+        }
+        internal virtual Utils.Function Function {
+            get { return Utils.Function.PO; }
+        }
+        protected virtual Data CreateData(String po, String article, String quantity) {
+            return new POData(listForm, po, article, quantity);
+        }
+
+        /// <summary>
         /// Creates the screen
         /// </summary>
         public override void Show() {
@@ -98,7 +112,7 @@ namespace SIS {
             Article.Text = Properties.Resources.strArticle + "\t";
             textArticle.Text = "";
             this.listForm.List.SelectedItem = Article;
-            listForm.TitleText = Properties.Resources.strPOScreenTitle;
+            listForm.TitleText = TitleText;
             listForm.LeftSoftKeyText = Properties.Resources.strClose;
             listForm.RightSoftKeyText = "";
             listForm.List.Items = items;
@@ -225,9 +239,9 @@ namespace SIS {
                 // below.
                 if (Utils.SendRaw(ref listForm, s)) {
                     System.Threading.Thread.Sleep(Parameters.SleepTime);
-                    // The fields are sent in a fixed order: program name ("PO"), order, article,
-                    // quantity.
-                    Global.CommunicationOK = Utils.SendData(ref listForm, new string[] { new POData().Program,
+                    // The fields are sent in a fixed order: program name ("PO" or "RECEIVING"),
+                    // order, article, quantity.
+                    Global.CommunicationOK = Utils.SendData(ref listForm, new string[] { CreateData(null, null, null).Program,
                         PO.EditControl.Text, Article.EditControl.Text, Quantity.EditControl.Text });
                 }
                 else {
@@ -240,7 +254,7 @@ namespace SIS {
                     if (response != null) {
                         // A response judged as an error marks the link as failed, so the same line
                         // is stored by the block below.
-                        if (Utils.AnalyzeResponse(Utils.Function.PO, response, ref result) == Utils.AnalysisResult.Error) {
+                        if (Utils.AnalyzeResponse(Function, response, ref result) == Utils.AnalysisResult.Error) {
                             Global.CommunicationOK = false;
                         }
                         else {
@@ -270,7 +284,7 @@ namespace SIS {
                 }
 
                 // Create a POData object and store it
-                POData poData = new POData(listForm, PO.EditControl.Text, Article.EditControl.Text, Quantity.EditControl.Text);
+                Data poData = CreateData(PO.EditControl.Text, Article.EditControl.Text, Quantity.EditControl.Text);
                 Global.batchItems.Add(poData);
 
                 // Advance the user to the next part of the screen

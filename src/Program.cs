@@ -104,14 +104,15 @@ namespace SIS
               // Disconnect.
               scannerServicesClient.Disconnect();
 
-              // The old debug log is removed on each start, so a log only holds the current
-              // session.
+              // The data folder is created if needed, and the old debug log is removed on each
+              // start, so a log only holds the current session.
+              Directory.CreateDirectory(Global.AppDataPath);
               if (System.IO.File.Exists(Path.Combine(Global.AppDataPath, "debug.log")))
                 File.Delete(Path.Combine(Global.AppDataPath, "debug.log"));
 
               SystemMonitor.Start();
 
-              Application.Run(new frmMain());
+              Application.Run(new MainForm());
 
               // Stop runs only if Application.Run returns normally; an exception skips it and the
               // cleanup below and goes to the catch.

@@ -249,13 +249,24 @@ namespace SIS
 						// neither batched nor cleared, and the fields remain filled.
 						if(res != null)
 						{
-							if(Utils.AnalyzeResponse(Utils.Function.TOOL, res, ref errorMessage) == Utils.AnalysisResult.Error)
+							Utils.AnalysisResult analysis = Utils.AnalyzeResponse(Utils.Function.TOOL, res, ref errorMessage);
+							if(analysis == Utils.AnalysisResult.Error)
 							{
 								Global.CommunicationOK = false;
 							}
 							else
 							{
-								Utils.Beep(Utils.BeepType.OK);
+								// The host's message (tool already out or in, unknown technician
+								// or tool) gets the tool error beep and is shown.
+								if(analysis == Utils.AnalysisResult.OKWithMessage)
+								{
+									Utils.Beep(Utils.BeepType.Message);
+									Utils.MyMsgBox(listForm, Properties.Resources.strAttention, errorMessage);
+								}
+								else
+								{
+									Utils.Beep(Utils.BeepType.OK);
+								}
 								Tool.EditControl.Text = "";
 								Tool.Text = Properties.Resources.strToolNumber + "\t";
 								Technician.EditControl.Text = "";

@@ -49,6 +49,15 @@ namespace SIS
             return SendRaw(ref listForm, text, true, true);
         }
 
+        /// <summary>
+        /// One flag for both the beep and the message on failure; with false both are left to the
+        /// caller.
+        /// </summary>
+        internal static bool SendRaw(ref ListForm listForm, string text, bool BeepAndDisplayError)
+        {
+            return SendRaw(ref listForm, text, BeepAndDisplayError, BeepAndDisplayError);
+        }
+
         internal static bool SendRaw(ref ListForm listForm, string text,
             bool BeepOnFailure, bool DisplayError)
         {
@@ -93,6 +102,12 @@ namespace SIS
         }
 
         internal static void WaitForRawData(ref ListForm listForm, out Response response,
+            bool BeepAndDisplayError)
+        {
+            WaitForRawData(ref listForm, out response, BeepAndDisplayError, BeepAndDisplayError);
+        }
+
+        internal static void WaitForRawData(ref ListForm listForm, out Response response,
             bool BeepOnFailure, bool DisplayError)
         {
             bool dontDisconnect = true;
@@ -112,16 +127,6 @@ namespace SIS
             }
             rc = Program.scannerServicesClient.ReadRawData(out dataReceived, Parameters.ReadTimeout);
 
-            if (Parameters.Debug)
-            {
-                // When a read fails, dataReceived may still be null here, and Debug mode
-                // dereferences it before the result code is checked.
-                StreamWriter logfile = new StreamWriter(Path.Combine(Options.RootPath, "received_bytes.log"), true);
-                logfile.WriteLine(Encoding.ASCII.GetString(dataReceived.Data, 0,
-                    dataReceived.Data.Length) + "\t" + dataReceived.Data.ToString());
-                logfile.Close();
-            }
-
             if (rc != RESULTCODE.SSVC_SUCCESS)
             {
                 if (BeepOnFailure)
@@ -135,6 +140,13 @@ namespace SIS
             }
             else
             {
+                if (Parameters.Debug)
+                {
+                    StreamWriter logfile = new StreamWriter(Path.Combine(Options.RootPath, "received_bytes.log"), true);
+                    logfile.WriteLine(Encoding.ASCII.GetString(dataReceived.Data, 0,
+                        dataReceived.Data.Length) + "\t" + dataReceived.Data.ToString());
+                    logfile.Close();
+                }
                 response.ParseString(Encoding.ASCII.GetString(dataReceived.Data, 0,
                     dataReceived.Data.Length));
                 if (Parameters.Debug)

@@ -648,9 +648,9 @@ namespace SIS
                             {
                                 AdjustInventoryData adjustInventory = (AdjustInventoryData)obj;
                                 ListForm lform = adjustInventory.Form;
-                                // Program+"\t"+sArticle+"\t"+sQty;
+                                // Program+"\t"+sDirection+"\t"+sArticle+"\t"+sQty;
                                 sendOK = Utils.SendData(ref lform, false, false,
-                                                              adjustInventory.Program, adjustInventory.Article, adjustInventory.Quantity);
+                                                              adjustInventory.Program, adjustInventory.Direction, adjustInventory.Article, adjustInventory.Quantity);
                                 if (sendOK)
                                     Utils.WaitForRawData(ref listForm, out res, false);
                                 if (!sendOK || res == null || res != null &&
@@ -762,8 +762,8 @@ namespace SIS
             list.Items.Add(listItem);
 
             listItem = new ScrollableListItem(Properties.Resources.strAdjustInventoryScreenTitle);
-            // This shortcut and the next are derived from the item count, giving 5 and 6 after the
-            // four fixed entries.
+            // This shortcut and the next two are derived from the item count, giving 5, 6 and 7
+            // after the four fixed entries.
             listItem.Shortcut = (list.Items.Count + 1).ToString();
             listItem.Tag = "adjustinventory";
             list.Items.Add(listItem);
@@ -771,6 +771,11 @@ namespace SIS
             listItem = new ScrollableListItem(Properties.Resources.strToolsScreenTitle);
             listItem.Shortcut = (list.Items.Count + 1).ToString();
             listItem.Tag = "tools";
+            list.Items.Add(listItem);
+
+            listItem = new ScrollableListItem(Properties.Resources.strBarcodeScreenTitle);
+            listItem.Shortcut = (list.Items.Count + 1).ToString();
+            listItem.Tag = "barcode";
             list.Items.Add(listItem);
 
             listForm.TitleText = Properties.Resources.strMainTitle;
@@ -784,7 +789,9 @@ namespace SIS
             // a transfer for the entry to disappear.
             if ((Global.batchItems != null) && (Global.batchItems.Count > 0))
                 menu.Add(new MenuDataItem(Properties.Resources.strTransmitStoredData, "transmit", null, Properties.Resources.feed__arrow));
+            menu.Add(new MenuDataItem(Properties.Resources.strVerifyCommunication, "transmissiontest", null, Properties.Resources.feed__exclamation));
             menu.Add(new MenuDataItem(Properties.Resources.strOptions, "options", null, Properties.Resources.settings));
+            menu.Add(new MenuDataItem(Properties.Resources.strBeepOptions, "beepoptions", null, Properties.Resources.settings));
             menu.Add(new MenuDataItem(Properties.Resources.strParameters, "parameters", null, Properties.Resources.parameters));
             menu.Add(new MenuDataItem(Properties.Resources.strUpdateTitle, "update", null, Properties.Resources.update));
             menu.Add(new MenuDataItem(Properties.Resources.strAboutScreenTitle, "about", null, Properties.Resources.about));
