@@ -158,7 +158,9 @@ namespace SIS
             {
                 // With no file, the built-in defaults stay in place and the resource culture is
                 // set from the default language.
-                if (!File.Exists(OptionsFileName))
+                // The full path, since Mono's File.Exists misses a relative path written with
+                // backslashes.
+                if (!File.Exists(Path.GetFullPath(OptionsFileName)))
                 {
                     Properties.Resources.Culture = new CultureInfo(language);
                     return true; // Defaults
