@@ -1,6 +1,6 @@
 // Stand-in for the host PC program that receives the scanner's records over the raw-data link.
 // It is not the real host: it prints each record on standard output and answers as the real
-// host would (see design.md, "The raw-data link").
+// host would (see README.md).
 using System;
 using System.Collections.Generic;
 using System.IO;
