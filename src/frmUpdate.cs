@@ -83,11 +83,12 @@ namespace SIS
 					// the bytes. The header ends at the second CR.
 					string text = Encoding.ASCII.GetString(received.GetBuffer(), 0, (int)received.Length);
 					int nameEnd = text.IndexOf('\r');
-					if (nameEnd < 0 || text.IndexOf('\r', nameEnd + 1) < 0)
+					int sizeEnd = nameEnd < 0 ? -1 : text.IndexOf('\r', nameEnd + 1);
+					if (sizeEnd < 0)
 					{
 						continue;
 					}
-					headerLength = text.IndexOf('\r', nameEnd + 1) + 1;
+					headerLength = sizeEnd + 1;
 					header = new Response('#', '\r');
 					header.ParseString(text.Substring(0, headerLength));
 					fileSize = Convert.ToInt64(header.Responses(1));
