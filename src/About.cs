@@ -29,7 +29,7 @@ namespace SIS
             Copy = new Symbol.MT2000.UserInterface.ScrollableListItem(((AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyCopyrightAttribute), false)).Copyright, null, null, null);
             items.Add(Copy);
             Location = new Symbol.MT2000.UserInterface.ScrollableListItem(
-                System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), null, null, null);
+                System.IO.Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath), null, null, null);
             items.Add(Location);
 
             Graphics g = listForm.CreateGraphics();

@@ -101,7 +101,7 @@ namespace SIS.Tests
         }
 
         [Fact]
-        public void AboutShowsTitleVersionAndCopyright()
+        public void AboutShowsTitleVersionCopyrightAndFolder()
         {
             using (Device device = Device.Start())
             {
@@ -109,6 +109,7 @@ namespace SIS.Tests
                 Assert.Equal("SIS", device.Row(0).Text);
                 Assert.StartsWith("Version ", device.Row(1).Text);
                 Assert.Contains("Copyright", device.Row(2).Text);
+                Assert.True(File.Exists(Path.Combine(device.Row(3).Text, "SIS.exe")), device.Row(3).Text);
             }
         }
 
