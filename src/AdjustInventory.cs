@@ -145,8 +145,8 @@ namespace SIS
                 return;
             }
 
-            // A scan fills whichever row is selected. With no row selected, it is ignored and no
-            // new read is armed.
+            // A scan fills whichever row is selected. With no row selected, it is ignored, but the
+            // next read is still armed.
             if (listForm.List.SelectedItem == Article)
             {
                 this.textArticle.Text = Options.TrimSpaces ? e.LabelData.Text.Trim() : e.LabelData.Text;
@@ -156,7 +156,10 @@ namespace SIS
                 this.textQuantity.Text = Options.TrimSpaces ? e.LabelData.Text.Trim() : e.LabelData.Text;
             }
             else
+            {
+                Program.scannerServicesClient.BeginReadLabel();
                 return;
+            }
 
             ValidateAll();
 
@@ -298,6 +301,11 @@ namespace SIS
                 this.textArticle.Text = "";
 
                 listForm.List.SelectedItem = Article;
+                // A connection opened here is closed after queuing too.
+                if (reconnected == false)
+                {
+                    Program.scannerServicesClient.Disconnect();
+                }
                 return;
             }
 

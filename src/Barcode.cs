@@ -106,14 +106,17 @@ namespace SIS
                 return;
             }
 
-            // A scan is taken only while the Article row is selected. Otherwise the method returns
-            // without calling BeginReadLabel, so no further read is armed.
+            // A scan is taken only while the Article row is selected. Otherwise it is dropped, but
+            // the next read is still armed.
             if (listForm.List.SelectedItem == Article)
             {
                 textArticle.Text = Options.TrimSpaces ? e.LabelData.Text.Trim() : e.LabelData.Text;
             }
             else
+            {
+                Program.scannerServicesClient.BeginReadLabel();
                 return;
+            }
 
             ValidateAll();
 
@@ -162,17 +165,18 @@ namespace SIS
                 ASCIIEncoding encoding = new ASCIIEncoding();
                 string STX = Utils.STX.ToString();
 
-                // Send STX char. The <CR><LF> is sent manually afterwards.
-                if (!Utils.SendRaw(ref listForm, STX))
-                    return;
+                // Send STX char. The <CR><LF> is sent manually afterwards. A failure clears
+                // CommunicationOK, so the article is queued below.
+                if (Utils.SendRaw(ref listForm, STX))
+                {
+                    // Gives the host time between the STX and the data lines.
+                    System.Threading.Thread.Sleep(Parameters.SleepTime);
 
-                // Gives the host time between the STX and the data lines.
-                System.Threading.Thread.Sleep(Parameters.SleepTime);
-
-                // Sends two lines, the program name and then the article, each ending in CR LF.
-                Global.CommunicationOK = Utils.SendData(ref listForm,
-                        new BarcodeData().Program,
-                        Article.EditControl.Text);
+                    // Sends two lines, the program name and then the article, each ending in CR LF.
+                    Global.CommunicationOK = Utils.SendData(ref listForm,
+                            new BarcodeData().Program,
+                            Article.EditControl.Text);
+                }
 
                 if (Global.CommunicationOK)
                 {
@@ -227,8 +231,11 @@ namespace SIS
                 this.textArticle.Text = "";
 
                 listForm.List.SelectedItem = Article;
-                // The return skips the disconnect below, so a connection opened here stays open
-                // after queuing.
+                // A connection opened here is closed after queuing too.
+                if (reconnected == false)
+                {
+                    Program.scannerServicesClient.Disconnect();
+                }
                 return;
             }
 

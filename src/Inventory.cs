@@ -119,7 +119,8 @@ namespace SIS
             }
             else
             {
-                // When neither row is selected, the scan is ignored and no new read is started.
+                // When neither row is selected, the scan is ignored, but the next read is started.
+                Program.scannerServicesClient.BeginReadLabel();
                 return;
             }
 
@@ -187,9 +188,8 @@ namespace SIS
                 return;
             }
 
-            // If the scanner service was not connected, it is connected here and disconnected at
-            // the end of this method, but only on the success path, because the batch path returns
-            // first.
+            // If the scanner service was not connected, it is connected here and disconnected
+            // before this method returns, on the batch path as well.
             if (!Program.scannerServicesClient.IsConnected)
             {
                 connectTemp = false;
@@ -260,6 +260,8 @@ namespace SIS
                 this.textArticle.Text = "";
                 listForm.List.SelectedItem = Article;
 
+                if (!connectTemp)
+                    Program.scannerServicesClient.Disconnect();
                 return;
             }
 

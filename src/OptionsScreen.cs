@@ -55,12 +55,14 @@ namespace SIS
 
 			// build list of cultures
 			cultureNames.Add(Properties.Resources.Culture.TwoLetterISOLanguageName);
-			// Each subfolder of the executable's folder is taken as a culture name, so any folder
-			// there, satellite or not, becomes a language choice.
+			// Each subfolder of the executable's folder whose name is a culture becomes a language
+			// choice; other folders are skipped, since Done could not apply them.
 			DirectoryInfo di = new DirectoryInfo(Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath));
 			DirectoryInfo[] dirs = di.GetDirectories();
 			foreach (DirectoryInfo d in dirs)
 			{
+				try { new System.Globalization.CultureInfo(d.Name); }
+				catch (ArgumentException) { continue; }
 				// The current resource culture is already first in the list, so a matching folder
 				// is not added twice.
 				if (cultureNames.IndexOf(d.Name) == -1)
@@ -102,12 +104,13 @@ namespace SIS
 				Utils.MyMsgBox(listForm,Properties.Resources.strError,Properties.Resources.strErrorCantStartScannerServices);
 				return ;
 			}
-			// If the read fails the error is shown but the preview still runs, and originalVolume
-			// is then written back unassigned by the read.
+			// If the read fails the error is shown and the preview still runs; the saved volume
+			// is then the one written back.
 			byte originalVolume;
 			if (Program.scannerServicesClient.GetAttributeByte(VoiceBeeperVol, out originalVolume) != Symbol.MT2000.ScannerServices.RESULTCODE.SS_SUCCESS)
 			{
 				Utils.MyMsgBox(listForm,Properties.Resources.strError,Properties.Resources.strErrorUnableToRetrieveVolumeSetting);
+				originalVolume = (byte)Options.BeepVolume;
 			}
 
 			switch (beepVolume)
@@ -169,6 +172,7 @@ namespace SIS
 			if (Program.scannerServicesClient.GetAttributeByte(VoiceBeeperVol, out originalVolume) != Symbol.MT2000.ScannerServices.RESULTCODE.SS_SUCCESS)
 			{
 				Utils.MyMsgBox(listForm,Properties.Resources.strError,Properties.Resources.strErrorUnableToRetrieveVolumeSetting);
+				originalVolume = (byte)Options.BeepVolume;
 			}
 
 			switch (beepVolume)

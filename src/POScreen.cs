@@ -153,8 +153,11 @@ namespace SIS {
                 textArticle.Text = Options.TrimSpaces ? e.LabelData.Text.Trim() : e.LabelData.Text;
             else if (this.listForm.List.SelectedItem == Quantity)
                 textQuantity.Text = Options.TrimSpaces ? e.LabelData.Text.Trim() : e.LabelData.Text;
-            else
+            else {
+                // No row takes the scan; it is dropped, but the next read is armed.
+                Program.scannerServicesClient.BeginReadLabel();
                 return;
+            }
             ValidateAll();
 
             // Read again
@@ -216,6 +219,11 @@ namespace SIS {
                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strEnterValidQuantityError);
                     return;
                 }
+            }
+            // The quantity must also lie in the validator's range, so zero is refused.
+            if (!quantityValidator.Validate(Quantity.EditControl.Text)) {
+                Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strEnterValidQuantityError);
+                return;
             }
 
             // Start the scanner threads if they're not already running
@@ -293,6 +301,8 @@ namespace SIS {
                 Article.Text = Properties.Resources.strArticle + "\t";
                 textArticle.Text = "";
                 this.listForm.List.SelectedItem = Article;
+                if (!disconnectScannerServices)
+                    Program.scannerServicesClient.Disconnect();
                 return;
             }
 

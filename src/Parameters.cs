@@ -106,15 +106,13 @@ namespace SIS
             {
                 // Make sure containing directory exists.
                 string path = Path.GetDirectoryName(ParametersFileName);
-                // The file is deleted before it is rewritten, so a failure after this point can
-                // leave no parameters file at all, and the next Load will fail.
+                // The new file is written beside the old one, which it replaces only once it is
+                // complete, so a failure keeps the saved parameters.
                 if (!Directory.Exists(path)) Directory.CreateDirectory(path);
-
-                // Delete file.
-                if (File.Exists(ParametersFileName)) File.Delete(ParametersFileName);
+                string newFileName = ParametersFileName + ".new";
 
                 // Open new file.
-                xmlWriter = new XmlTextWriter(ParametersFileName, Encoding.UTF8);
+                xmlWriter = new XmlTextWriter(newFileName, Encoding.UTF8);
 
                 // Set formatting style.
                 xmlWriter.Formatting = Formatting.Indented;
@@ -142,6 +140,11 @@ namespace SIS
                 // Clearing the reference after Close keeps the finally block from closing the
                 // writer a second time.
                 xmlWriter = null;
+
+                // Replace the old file; the full path, since Mono's File.Delete misses a relative
+                // path written with backslashes.
+                File.Copy(newFileName, ParametersFileName, true);
+                File.Delete(Path.GetFullPath(newFileName));
 
                 // Changed is cleared only after a complete write; any exception returns false and
                 // leaves it set.

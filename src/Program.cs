@@ -38,6 +38,7 @@ namespace SIS
               if (!ScannerServicesClient.IsServiceRunning)
               {
                 Utils.MyMsgBox(null, Properties.Resources.strSIS, Properties.Resources.strErrorScannerServicesNotRunning);
+                scannerServicesClient.Dispose();
                 return;
               }
 
@@ -46,6 +47,7 @@ namespace SIS
               if(!scannerServicesClient.Connect(true))  // Connect to scanner Services
               {
                 Utils.MyMsgBox(null, Properties.Resources.strSIS, Properties.Resources.strErrorCantStartScannerServices);
+                scannerServicesClient.Dispose();
                 return;
               }
               
@@ -83,15 +85,14 @@ namespace SIS
 
               Symbol.MT2000.ScannerServices.RawParameters rawparamsfromhost = new RawParameters();
               
-              // On failure the message is shown but startup continues, so the comparison below
-              // uses whatever the out parameter holds and may still store 9600.
+              // On failure the message is shown and startup continues, leaving the host's
+              // parameters as they are.
               if (scannerServicesClient.HostParameters.GetRawParameters(out rawparamsfromhost) != RESULTCODE.SCANNERSVC_RESULT_SUCCESS)
               {
                   Utils.MyMsgBox(null, Properties.Resources.strError, Properties.Resources.strErrorCantRetrieveBaudRate);
               }
-
               //Setting Host Parameters
-              if (rawparamsfromhost.BaudRate != rawparams.BaudRate)
+              else if (rawparamsfromhost.BaudRate != rawparams.BaudRate)
               {
                 rawparamsfromhost.BaudRate = rawparams.BaudRate;
                 if (scannerServicesClient.HostParameters.StoreRawParameters(rawparamsfromhost) != RESULTCODE.SCANNERSVC_RESULT_SUCCESS)
@@ -114,8 +115,8 @@ namespace SIS
 
               Application.Run(new MainForm());
 
-              // Stop runs only if Application.Run returns normally; an exception skips it and the
-              // cleanup below and goes to the catch.
+              // Stop runs here only if Application.Run returns normally; an exception skips it and
+              // the cleanup below, and the catch does both.
               SystemMonitor.Stop();
 
               // Disconnect
@@ -133,9 +134,16 @@ namespace SIS
           
           catch (Exception e)
           {
-            // Any exception from startup or the main window is shown by message only, with no
-            // cleanup of the scanner client.
+            // Any exception from startup or the main window is shown, then the monitor is
+            // stopped and the scanner client released.
             Utils.MyMsgBox(null, Properties.Resources.strError, e.Message);
+            SystemMonitor.Stop();
+            if (scannerServicesClient != null)
+            {
+              scannerServicesClient.Disconnect();
+              scannerServicesClient.Dispose();
+              scannerServicesClient = null;
+            }
           } 
       }
     }

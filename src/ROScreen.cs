@@ -133,8 +133,11 @@ namespace SIS {
                 textArticle.Text = text;
             else if (this.listForm.List.SelectedItem == Quantity)
                 textQuantity.Text = text;
-            else
+            else {
+                // No row takes the scan; it is dropped, but the next read is armed.
+                Program.scannerServicesClient.BeginReadLabel();
                 return;
+            }
             ValidateAll();
 
             // Read again
@@ -241,6 +244,8 @@ namespace SIS {
                 Article.Text = Properties.Resources.strArticle + "\t";
                 textArticle.Text = "";
                 this.listForm.List.SelectedItem = Article;
+                if (!disconnectScannerServices)
+                    Program.scannerServicesClient.Disconnect();
                 return;
             }
 

@@ -163,8 +163,9 @@ namespace SIS
 			}
 			else
 			{
-				// When no input line is selected, the scan is dropped and BeginReadLabel is not
-				// called again.
+				// When no input line is selected, the scan is dropped, but the next read is still
+				// armed.
+				Program.scannerServicesClient.BeginReadLabel();
 				return;
 			}
 			
@@ -292,10 +293,8 @@ namespace SIS
 					Global.batchItems = new ArrayList();
 					Utils.MyMsgBox(listForm, Properties.Resources.strMessage, Properties.Resources.strDataSaved);
 				}
-				// The constructor's third parameter is Tool, but the mode code is passed there and
-				// the tool number goes into Checkin.
 				ToolData data = new ToolData(listForm, Technician.EditControl.Text,
-					(CheckIn ? "1" : "2").ToString(), Tool.EditControl.Text);
+					Tool.EditControl.Text, (CheckIn ? "1" : "2").ToString());
 				Global.batchItems.Add(data);
 				
 				Tool.EditControl.Text = "";
@@ -303,8 +302,11 @@ namespace SIS
 				Technician.EditControl.Text = "";
 				Technician.Text = Properties.Resources.strTechnician + "\t";
 				listForm.List.SelectedItem = Technician;
-				// This early return skips the disconnect below, so a link opened here stays open
-				// after a batch save.
+				// A link opened here is closed after a batch save too.
+				if(wasConnected == false)
+				{
+					Program.scannerServicesClient.Disconnect();
+				}
 				return;
 			}
 

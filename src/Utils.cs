@@ -292,14 +292,15 @@ namespace SIS
                 }
             }
 
-            // If the mode cannot be set, the shared client is disposed, and later uses of
-            // Program.scannerServicesClient act on a disposed object.
+            // If the mode cannot be set, the shared client is disposed and replaced by a new one,
+            // so later uses of Program.scannerServicesClient don't act on a disposed object.
             if (Program.scannerServicesClient.SetMode(SCANNERSVC_MODE.SCANNERSVC_MODE_DEFAULT) !=
                 RESULTCODE.SSVC_SUCCESS)
             {
                 Utils.MyMsgBox(null, Resources.strSIS, Resources.strErrorCantSetScannerServicesMode);
                 Program.scannerServicesClient.Disconnect();
                 Program.scannerServicesClient.Dispose();
+                Program.scannerServicesClient = new ScannerServicesClient();
                 return;
             }
 

@@ -98,11 +98,11 @@ namespace SIS
                 // make sure that the target directory exists
                 string sOptionsDir = Path.GetDirectoryName(OptionsFileName);
                 if (!Directory.Exists(sOptionsDir)) Directory.CreateDirectory(sOptionsDir);
-                // The old file is removed before writing. A failure after this point leaves no
-                // options file, and the next Load then falls back to defaults.
-                if (File.Exists(OptionsFileName)) File.Delete(OptionsFileName);
+                // The new file is written beside the old one, which it replaces only once it is
+                // complete, so a failed write keeps the saved settings.
+                string sNewFileName = OptionsFileName + ".new";
                 // Write new file
-                writer = new XmlTextWriter(OptionsFileName, System.Text.Encoding.UTF8);
+                writer = new XmlTextWriter(sNewFileName, System.Text.Encoding.UTF8);
                 // Set the formatting which makes it easier to read in a simple text editor.
                 // Specify the tab character. Note that changing the default setting for indents, 
                 // does not work on the device.
@@ -131,6 +131,10 @@ namespace SIS
                 // Cleared after the explicit Close so the finally block does not close the writer
                 // a second time.
                 writer = null;
+                // Replace the old file; the full path, since Mono's File.Delete misses a relative
+                // path written with backslashes.
+                File.Copy(sNewFileName, OptionsFileName, true);
+                File.Delete(Path.GetFullPath(sNewFileName));
                 changed = false;
                 return true;
             }
@@ -324,7 +328,8 @@ namespace SIS
         public static bool Changed { get { return changed; } }
 
         /// <summary>
-        /// Same scheme as Options.Save: delete, rewrite, and clear Changed only on success.
+        /// Same scheme as Options.Save: write a new file, replace the old one with it, and clear
+        /// Changed only on success.
         /// </summary>
         public static bool Save()
         {
@@ -335,9 +340,9 @@ namespace SIS
                 // make sure that the target directory exists
                 string sOptionsDir = Path.GetDirectoryName(OptionsFileName);
                 if (!Directory.Exists(sOptionsDir)) Directory.CreateDirectory(sOptionsDir);
-                if (File.Exists(OptionsFileName)) File.Delete(OptionsFileName);
+                string sNewFileName = OptionsFileName + ".new";
                 // Write new file
-                writer = new XmlTextWriter(OptionsFileName, System.Text.Encoding.UTF8);
+                writer = new XmlTextWriter(sNewFileName, System.Text.Encoding.UTF8);
                 // Set the formatting which makes it easier to read in a simple text editor.
                 // Specify the tab character. Note that changing the default setting for indents, 
                 // does not work on the device.
@@ -360,6 +365,8 @@ namespace SIS
                 writer.Flush();
                 writer.Close();
                 writer = null;
+                File.Copy(sNewFileName, OptionsFileName, true);
+                File.Delete(sNewFileName);
 				changed = false;
                 return true;
             }
@@ -500,6 +507,7 @@ namespace SIS
                             listForm.ShowSpinner = false;
                             Utils.Beep(Utils.BeepType.Error);
                             Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                            Program.scannerServicesClient.Disconnect();
                             return this;
                         }
 						
@@ -522,6 +530,7 @@ namespace SIS
                             listForm.ShowSpinner = false;
                             Utils.Beep(Utils.BeepType.Error);
                             Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                            Program.scannerServicesClient.Disconnect();
                             return this;
                         }
 
@@ -560,6 +569,7 @@ namespace SIS
                                 listForm.ShowSpinner = false;
                                 Utils.Beep(Utils.BeepType.Error);
                                 Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                Program.scannerServicesClient.Disconnect();
                                 return this;
                             }
 
@@ -586,6 +596,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }
@@ -605,6 +616,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }
@@ -624,6 +636,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }
@@ -643,6 +656,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }
@@ -662,6 +676,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }
@@ -669,9 +684,9 @@ namespace SIS
                             {
                                 ToolData tool = (ToolData)obj;
                                 ListForm lform = tool.Form;
-                                // Program+"\t"+technician+"\t"+sTool+"\t"+sChecking;
+                                // Program+"\t"+technician+"\t"+sChecking+"\t"+sTool, as the tools screen sends it
                                 sendOK = Utils.SendData(ref lform, false, false,
-                                                              tool.Program, tool.Technician, tool.Tool, tool.Checkin);
+                                                              tool.Program, tool.Technician, tool.Checkin, tool.Tool);
                                 if (sendOK)
                                     Utils.WaitForRawData(ref listForm, out res, false);
                                 if (!sendOK || res == null || res != null &&
@@ -681,6 +696,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }
@@ -700,6 +716,7 @@ namespace SIS
                                     listForm.ShowSpinner = false;
                                     Utils.Beep(Utils.BeepType.Error);
                                     Utils.MyMsgBox(listForm, Properties.Resources.strError, Properties.Resources.strErrorCommunicationError);
+                                    Program.scannerServicesClient.Disconnect();
                                     return this;
                                 }
                             }

@@ -31,6 +31,33 @@ namespace SIS.Tests
         }
 
         [Fact]
+        public void OptionsOfferOnlyCultureFoldersAsLanguages()
+        {
+            string folder = Path.Combine(Global.AppPath, "notaculture");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (Device device = Device.Start())
+                {
+                    device.ChooseFromMenu(Properties.Resources.strOptions);
+                    string first = device.Row(0).EditControl.Text;
+                    for (int i = 0; i < 50; i++)
+                    {
+                        device.Press(Keys.Right);
+                        Assert.NotEqual("notaculture", device.Row(0).EditControl.Text);
+                        if (device.Row(0).EditControl.Text == first) break;
+                    }
+                    device.Press(Keys.F2);
+                    Assert.Equal(Properties.Resources.strMainTitle, device.TitleText);
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder);
+            }
+        }
+
+        [Fact]
         public void BeepOptionsAreSavedAndReadBack()
         {
             using (Device device = Device.Start())

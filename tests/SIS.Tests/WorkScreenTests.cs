@@ -126,23 +126,33 @@ namespace SIS.Tests
         }
 
         [Fact]
-        public void EntryIsQueuedWithoutHostAndTransmittedLater()
+        public void EntriesAreQueuedWithoutHostAndTransmittedLater()
         {
             using (Device device = Device.Start())
             {
                 Host.Away();
+                device.Press(Keys.D7);
+                device.Type(0, "X1");
+                Assert.Contains("MsgBox " + Properties.Resources.strMessage + ": " + Properties.Resources.strDataSaved, device.Log);
+                device.Press(Keys.F1);
                 device.Press(Keys.D5);
                 device.Press(Keys.F2);
                 device.Type(0, "A1");
                 device.Type(1, "4");
-                Assert.Contains("MsgBox " + Properties.Resources.strMessage + ": " + Properties.Resources.strDataSaved, device.Log);
-                Assert.Single(Global.batchItems);
+                device.Press(Keys.F1);
+                device.Press(Keys.D6);
+                device.Type(0, "T1");
+                device.Type(1, "H1");
+                Assert.Equal(3, Global.batchItems.Count);
+                ToolData tool = (ToolData)Global.batchItems[2];
+                Assert.Equal("H1", tool.Tool);
+                Assert.Equal("2", tool.Checkin);
                 device.Press(Keys.F1);
 
-                using (Host host = Host.Answering(4))
+                using (Host host = new Host(lines => lines.Count == (lines[0] == "BARCODECONVERSION" ? 2 : 4) ? "##\r" : null))
                 {
                     device.ChooseFromMenu(Properties.Resources.strTransmitStoredData);
-                    Assert.Equal(new[] { "ADJINV\t2\tA1\t4" }, host.Records);
+                    Assert.Equal(new[] { "BARCODECONVERSION\tX1", "ADJINV\t2\tA1\t4", "TOOL\tT1\t2\tH1" }, host.Records);
                     Assert.Empty(Global.batchItems);
                     Assert.Contains(Properties.Resources.strAllStoredDataTransferredSuccessfully, device.Log);
                 }
