@@ -188,7 +188,7 @@ namespace SIS
         /// </summary>
         private void ValidateAll()
         {
-            bool reconnected = true;
+            bool wasConnected = true;
 
             if (Article.EditControl.Text.Trim() == "")
             {
@@ -216,7 +216,7 @@ namespace SIS
 
             if (!Program.scannerServicesClient.IsConnected)
             {
-                reconnected = false;
+                wasConnected = false;
                 Program.scannerServicesClient.Connect(true);
             }
 
@@ -302,14 +302,14 @@ namespace SIS
 
                 listForm.List.SelectedItem = Article;
                 // A connection opened here is closed after queuing too.
-                if (reconnected == false)
+                if (wasConnected == false)
                 {
                     Program.scannerServicesClient.Disconnect();
                 }
                 return;
             }
 
-            if (reconnected == false)
+            if (wasConnected == false)
             {
                 Program.scannerServicesClient.Disconnect();
             }

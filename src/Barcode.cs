@@ -142,7 +142,7 @@ namespace SIS
         {
             // Stays true if the client was already connected. The client is disconnected at the
             // end only when this method connected it itself.
-            bool reconnected = true;
+            bool wasConnected = true;
 
             if (Article.EditControl.Text.Trim() == "")
             {
@@ -152,7 +152,7 @@ namespace SIS
 
             if (!Program.scannerServicesClient.IsConnected)
             {
-                reconnected = false;
+                wasConnected = false;
                 // Connect's result is not checked; failure shows up later as a failed send.
                 Program.scannerServicesClient.Connect(true);
             }
@@ -232,14 +232,14 @@ namespace SIS
 
                 listForm.List.SelectedItem = Article;
                 // A connection opened here is closed after queuing too.
-                if (reconnected == false)
+                if (wasConnected == false)
                 {
                     Program.scannerServicesClient.Disconnect();
                 }
                 return;
             }
 
-            if (reconnected == false)
+            if (wasConnected == false)
             {
                 Program.scannerServicesClient.Disconnect();
             }

@@ -160,7 +160,7 @@ namespace SIS
 
         private void ValidateAll()
         {
-            Boolean connectTemp = true;
+            Boolean wasConnected = true;
 
             // Focus moves to the first empty field and nothing is sent until both fields hold
             // something.
@@ -192,7 +192,7 @@ namespace SIS
             // before this method returns, on the batch path as well.
             if (!Program.scannerServicesClient.IsConnected)
             {
-                connectTemp = false;
+                wasConnected = false;
                 Program.scannerServicesClient.Connect(true);
             }
 
@@ -216,13 +216,13 @@ namespace SIS
                 if (Global.CommunicationOK)
                 {
                     string errMess = "";
-                    Response responseTemp;
-                    Utils.WaitForRawData(ref listForm, out responseTemp);
+                    Response response;
+                    Utils.WaitForRawData(ref listForm, out response);
                     // When no response arrives, CommunicationOK stays true and the fields are not
                     // cleared, so the entry is neither stored in the batch nor reset.
-                    if (responseTemp != null)
+                    if (response != null)
                     {
-                        if (Utils.AnalyzeResponse(Utils.Function.INVENTORY, responseTemp, ref errMess) == Utils.AnalysisResult.Error)
+                        if (Utils.AnalyzeResponse(Utils.Function.INVENTORY, response, ref errMess) == Utils.AnalysisResult.Error)
                         {
                             Global.CommunicationOK = false;
                         }
@@ -249,8 +249,8 @@ namespace SIS
                     Global.batchItems = new ArrayList();
                     Utils.MyMsgBox(listForm, Properties.Resources.strMessage, Properties.Resources.strDataSaved);
                 }
-                InventoryData item2 = new InventoryData(listForm, Article.EditControl.Text, Quantity.EditControl.Text);
-                Global.batchItems.Add(item2);
+                InventoryData data = new InventoryData(listForm, Article.EditControl.Text, Quantity.EditControl.Text);
+                Global.batchItems.Add(data);
 
                 this.Quantity.Text = Properties.Resources.strQuantity + "\t";
                 // After an entry is stored in the batch, the quantity field is preset to 1, while
@@ -260,12 +260,12 @@ namespace SIS
                 this.textArticle.Text = "";
                 listForm.List.SelectedItem = Article;
 
-                if (!connectTemp)
+                if (!wasConnected)
                     Program.scannerServicesClient.Disconnect();
                 return;
             }
 
-            if (!connectTemp)
+            if (!wasConnected)
                 Program.scannerServicesClient.Disconnect();
         }
 

@@ -192,7 +192,7 @@ namespace SIS {
         /// Validates all fields.
         /// </summary>
         private void ValidateAll() {
-            bool disconnectScannerServices = true;
+            bool wasConnected = true;
             int i;
 
             // Force user to complete everything
@@ -228,7 +228,7 @@ namespace SIS {
 
             // Start the scanner threads if they're not already running
             if (!Program.scannerServicesClient.IsConnected) {
-                disconnectScannerServices = false;
+                wasConnected = false;
                 Program.scannerServicesClient.Connect(true);
             }
 
@@ -301,13 +301,13 @@ namespace SIS {
                 Article.Text = Properties.Resources.strArticle + "\t";
                 textArticle.Text = "";
                 this.listForm.List.SelectedItem = Article;
-                if (!disconnectScannerServices)
+                if (!wasConnected)
                     Program.scannerServicesClient.Disconnect();
                 return;
             }
 
             // Disconnect the scanner services
-            if (!disconnectScannerServices)
+            if (!wasConnected)
                 Program.scannerServicesClient.Disconnect();
         }
     }

@@ -582,11 +582,11 @@ namespace SIS
                             Data data = (Data)obj;
                             if (data.Program == new ROData().Program)
                             {
-                                ROData rO = (ROData)obj;
-                                ListForm lform = rO.Form;
+                                ROData ro = (ROData)obj;
+                                ListForm lform = ro.Form;
                                 // Program+"\t"+sUser+"\t"+sRO+"\t"+sArticle+"\t"+sQty
                                 sendOK = Utils.SendData(ref lform, false, false,
-                                                              rO.Program, rO.Technician, rO.RO, rO.Article, rO.Quantity);
+                                                              ro.Program, ro.Technician, ro.RO, ro.Article, ro.Quantity);
                                 if (sendOK)
                                     Utils.WaitForRawData(ref listForm, out res, false);
                                 if (!sendOK || res == null || res != null &&
