@@ -223,7 +223,6 @@ namespace SIS
             if (Global.CommunicationOK)
             {
                 // wHostReq wants an STX before the rest of the data.
-                ASCIIEncoding encoding = new ASCIIEncoding();
                 string STX = Utils.STX.ToString();
 
                 // Send STX char. The <CR><LF> is sent manually afterwards.
@@ -234,7 +233,7 @@ namespace SIS
                     // Sends four lines: the program name, "1" for add or "2" for remove, the
                     // article and the quantity.
                     Global.CommunicationOK = Utils.SendData(ref listForm,
-                        new AdjustInventoryData().Program, (Add ? "1" : "2").ToString(),
+                        new AdjustInventoryData().Program, (Add ? "1" : "2"),
                         Article.EditControl.Text,
                         Quantity.EditControl.Text);
                 }
@@ -286,7 +285,7 @@ namespace SIS
                 }
 
                 AdjustInventoryData data = new AdjustInventoryData(listForm,
-                    (Add ? "1" : "2").ToString(),
+                    (Add ? "1" : "2"),
                     Article.EditControl.Text,
                     Quantity.EditControl.Text);
 

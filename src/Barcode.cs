@@ -162,7 +162,6 @@ namespace SIS
             if (Global.CommunicationOK)
             {
                 // wHostReq wants an STX before the rest of the data.
-                ASCIIEncoding encoding = new ASCIIEncoding();
                 string STX = Utils.STX.ToString();
 
                 // Send STX char. The <CR><LF> is sent manually afterwards. A failure clears

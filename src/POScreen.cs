@@ -234,12 +234,9 @@ namespace SIS {
 
             // Transmit the data
             Response response;
-            bool errorOccured;
             // After one failure Global.CommunicationOK stays false. Later lines then skip the host
             // and go straight to storage until the flag is set back to true.
             if (Global.CommunicationOK) {
-                ASCIIEncoding Encoding = new ASCIIEncoding();
-
                 // Send the start sequence
                 String s = Utils.STX.ToString();
                 // Data goes out only after the start sequence was sent, with a pause of
@@ -256,7 +253,6 @@ namespace SIS {
                     Global.CommunicationOK = false;
                 }
                 if (Global.CommunicationOK) {
-                    errorOccured = false;
                     String result = "";
                     Utils.WaitForRawData(ref listForm, out response);
                     if (response != null) {

@@ -15,7 +15,7 @@ namespace SIS
       /// raw or not.
       /// </summary>
       public static bool useSendRaw = true;
-      public static byte previousHostMode = (byte) 5;
+      public static byte previousHostMode = 5;
 
       private const string appName = "SIS";
 
@@ -63,7 +63,7 @@ namespace SIS
               // Attempt to set the parameters rquired.
 
               // Turn on Raw Mode
-              if (scannerServicesClient.SetAttributeByte((ushort)383, (byte)18) != Symbol.MT2000.ScannerServices.RESULTCODE.SCANNERSVC_RESULT_SUCCESS)
+              if (scannerServicesClient.SetAttributeByte(383, 18) != Symbol.MT2000.ScannerServices.RESULTCODE.SCANNERSVC_RESULT_SUCCESS)
               {
                 Utils.MyMsgBox(null, Properties.Resources.strSIS, Properties.Resources.strErrorCantSetRawMode);
                 scannerServicesClient.Disconnect();
@@ -80,7 +80,7 @@ namespace SIS
               //    however, higher baud rate serial communications "break" if any other application
               //    uses the "slower" speed (such as USB CDC connectivity over 9600).
 
-              Symbol.MT2000.ScannerServices.RawParameters rawparams = new RawParameters(); ;
+              Symbol.MT2000.ScannerServices.RawParameters rawparams = new RawParameters();
               rawparams.BaudRate = RawParameters.RawBaudRates.baudrate9600;
 
               Symbol.MT2000.ScannerServices.RawParameters rawparamsfromhost = new RawParameters();

@@ -227,7 +227,6 @@ namespace SIS
 
 			if(Global.CommunicationOK)
 			{
-				ASCIIEncoding ae = new ASCIIEncoding();
 				string msg = Utils.STX.ToString();
 				// A start character is sent on its own first. The pause after it separates it from
 				// the record.
@@ -237,7 +236,7 @@ namespace SIS
 					Global.CommunicationOK = Utils.SendData(ref listForm
                                         , new ToolData().Program
 					                    , Technician.EditControl.Text
-					                    , (CheckIn ? "1" : "2").ToString()
+					                    , (CheckIn ? "1" : "2")
 										, Tool.EditControl.Text);
 
 					Response res = null;
@@ -294,7 +293,7 @@ namespace SIS
 					Utils.MyMsgBox(listForm, Properties.Resources.strMessage, Properties.Resources.strDataSaved);
 				}
 				ToolData data = new ToolData(listForm, Technician.EditControl.Text,
-					Tool.EditControl.Text, (CheckIn ? "1" : "2").ToString());
+					Tool.EditControl.Text, (CheckIn ? "1" : "2"));
 				Global.batchItems.Add(data);
 				
 				Tool.EditControl.Text = "";

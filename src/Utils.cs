@@ -79,7 +79,7 @@ namespace SIS
                 new RawData(
                 encoding.GetBytes(text),
                 text.Length,
-                (byte)0), Parameters.WriteTimeout);
+                0), Parameters.WriteTimeout);
 
             if (rc != RESULTCODE.SSVC_SUCCESS)
             {

@@ -479,7 +479,6 @@ namespace SIS
             listForm.HighlightLeftSoftKey = false;
             if (selectedMenu != null)
             {
-                ASCIIEncoding enc = new ASCIIEncoding();
 				// A packet holding only the STX character serves as the "no data" packet that
 				// comes before each real send.
 				string sNoDataPackage = Utils.STX.ToString();
@@ -561,7 +560,7 @@ namespace SIS
                         {
                             // Only the head is read here. Removal waits for success at the end of
                             // the loop.
-                            Object obj = (Object)Global.batchItems[0];
+                            Object obj = Global.batchItems[0];
 
                             // Send a "No data" packet
                             if (!Utils.SendRaw(ref listForm, sNoDataPackage, false))
