@@ -16,7 +16,7 @@ namespace SIS
 	public class OptionsScreen: ListScreen
 	{
 		// scanner services attribute holding the beeper volume
-		private const ushort VoiceBeeperVol = 140;
+		private const ushort VoiceBeeperVol = (ushort)ScannerServicesAttributes.BEEP_VOLUME;
 
 		// variables
 		private string language;
